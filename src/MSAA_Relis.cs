@@ -85,9 +85,7 @@ namespace nmsMSAA
         private static void PaintF2(System.Object sender, System.Windows.Forms.PaintEventArgs e)
         {
             System.Drawing.Pen myPen = new System.Drawing.Pen(System.Drawing.Brushes.Red, 7);
-            // ClipRectangle is only the area being repainted, so on a partial repaint the red
-            // border is drawn around that region rather than the whole form.
-            e.Graphics.DrawRectangle(myPen, e.ClipRectangle);
+            e.Graphics.DrawRectangle(myPen, ((Form)sender).ClientRectangle);
         }
 
         public static void NewHighlight(int lft, int tp, int wdth, int hght)
