@@ -1,7 +1,6 @@
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using nmsMSAA;
 using Xunit;
 
 namespace MSAA_Relis.Tests

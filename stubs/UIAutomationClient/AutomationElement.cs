@@ -1,7 +1,6 @@
 // Stand-in for UI Automation's AutomationElement (UIAutomationClient.dll), which Mono does not have:
 // without an assembly of that name MSAA_Relis.MSAAObject cannot even load. It holds only what
 // MSAA_Relis calls, and sees only the open forms of this process.
-using System;
 using System.Diagnostics;
 using System.Windows.Forms;
 
