@@ -166,11 +166,8 @@ namespace nmsMSAA
                 if (i == inDictSelector.Length)
                 {
                     XElement prc = new XElement("Process");
-                    XAttribute xAff = null;
-                    xAff = new XAttribute("Name", MSAA_ObjectFrmCursor.aeNameByProcessId);
-                    prc.Add(xAff);
-                    xAff = new XAttribute("Mode", "MSAA");
-                    prc.Add(xAff);
+                    prc.Add(new XAttribute("Name", MSAA_ObjectFrmCursor.aeNameByProcessId));
+                    prc.Add(new XAttribute("Mode", "MSAA"));
                     SelectorXml.Add(prc);
                 }
                 else
@@ -188,8 +185,7 @@ namespace nmsMSAA
                             // NeededProp and NeededProp_SN are parallel arrays: position j in one
                             // must name the same property as position j in the other. Reordering
                             // or resizing only one of them mislabels every attribute.
-                            XAttribute xAff = new XAttribute(NeededProp_SN[j], inDictSelector[i][NeededProp[j]]);
-                            xel.Add(xAff);
+                            xel.Add(new XAttribute(NeededProp_SN[j], inDictSelector[i][NeededProp[j]]));
                         }
                     }
                     SelectorXml.Add(xel);
@@ -547,7 +543,7 @@ namespace nmsMSAA
             {
                 object vart = null;
                 IAccessible MSAA_el;
-                int res = AccessibleObjectFromPoint(pt, out MSAA_el, out vart);
+                AccessibleObjectFromPoint(pt, out MSAA_el, out vart);
                 if (vart != null)
                 {
                     ChildID = (int)vart;
@@ -903,12 +899,11 @@ namespace nmsMSAA
             {
                 if (Root_Element == null)
                 {
-                    Point aa = new Point(0, 0);
                     IAccessible tempElement = null;
                     object temp_o = null;
                     object vart = null;
 
-                    AccessibleObjectFromPoint(aa, out tempElement, out vart);
+                    AccessibleObjectFromPoint(new Point(0, 0), out tempElement, out vart);
 
                     while (tempElement != null)
                     {
@@ -944,8 +939,6 @@ namespace nmsMSAA
                 isNotNull = true;
                 chlId = Child_Id;
 
-                IntPtr preW = IntPtr.Zero;
-                IntPtr curW = WindowHndl;
                 object vart = null;
                 try
                 {
@@ -1009,18 +1002,12 @@ namespace nmsMSAA
                     {
                         case "accName": return accName;
                         case "accValue100": return accValue100;
-                        case "accRole":
-                            var p = accRole;
-                            return string.Format("{0}", p);
-                        case "accState":
-                            var r = accState;
-                            return string.Format("{0}", r);
-                        case "accSelection":
-                            var t = accSelection;
-                            return string.Format("{0}", t);
+                        case "accRole": return string.Format("{0}", accRole);
+                        case "accState": return string.Format("{0}", accState);
+                        case "accSelection": return string.Format("{0}", accSelection);
                         case "accDescription": return accDescription;
                         case "accKeyboardShortcut": return accKeyboardShortcut;
-                        case "accDefaultAction": return (accDefaultAction);
+                        case "accDefaultAction": return accDefaultAction;
                         case "accHelp": return accHelp;
                         case "accChildCount": return accChildCount.ToString();
                         case "accChildId": return accChildId.ToString();
@@ -1050,15 +1037,7 @@ namespace nmsMSAA
                 object[] chldHanlers = new object[parent_element.accChildCount];
                 AccessibleChildren(parent_element, 0, parent_element.accChildCount, chldHanlers, out childCountResult);
 
-                object chldHanler = chldHanlers[clhdNumb];
-
-                if (chldHanler != null)
-                {
-                    if (chldHanlers[clhdNumb] is IAccessible)
-                    {
-                        return chldHanlers[clhdNumb] as IAccessible;
-                    }
-                }
+                return chldHanlers[clhdNumb] as IAccessible;
             }
             return null;
         }
