@@ -236,7 +236,7 @@ namespace nmsMSAA
                 rowIndex = tblSelector.Rows.Count - 1;
                 attrCount = nodes[i].Attributes.Count;
                 // Every cell is filled first with Lexem_NoFindField so that an attribute absent
-                // from the XML means "don't compare" in isElemetEquPrm rather than "must be
+                // from the XML means "don't compare" in isElementEquPrm rather than "must be
                 // empty".
                 dtInitRow(ref tblSelector, rowIndex, Lexem_NoFindField);
                 for (int j = 0; j < attrCount; j++)
@@ -282,9 +282,9 @@ namespace nmsMSAA
             // than that, and the unfilled slots stay null, so they are filtered out below.
             object[] Chlds = new object[Prnt_el.accChildCount];
             MSAAObject nodeObject = new MSAAObject(Chld_el, chlId);
-            MSAAObject tmp_o = new MSAAObject(Prnt_el, 0);
+            MSAAObject prnt_o = new MSAAObject(Prnt_el, 0);
 
-            List<MSAAObject> findChlds_IAccesable = new List<MSAAObject>();
+            List<MSAAObject> findChlds_IAccessible = new List<MSAAObject>();
             List<int> findChlds_Id = new List<int>();
             AccessibleChildren(Prnt_el, 0, Prnt_el.accChildCount, Chlds, out cBack);  //получение всех дочерних элементов
 
@@ -298,7 +298,7 @@ namespace nmsMSAA
             {
                 if (chld is IAccessible)
                 {
-                    findChlds_IAccesable.Add(new MSAAObject(chld as IAccessible, 0));
+                    findChlds_IAccessible.Add(new MSAAObject(chld as IAccessible, 0));
                 }
                 else
                 {
@@ -308,8 +308,8 @@ namespace nmsMSAA
             int cmpPropCount = 0;
             int curChld = 0;
 
-            int NodeIndex_IAccesableChild = -1;
-            foreach (MSAAObject cht_o in findChlds_IAccesable)
+            int NodeIndex_IAccessibleChild = -1;
+            foreach (MSAAObject chld_o in findChlds_IAccessible)
             {
                 cmpPropCount = 0;
 
@@ -317,7 +317,7 @@ namespace nmsMSAA
                 {
                     // The "accIndex" key goes to the indexer's default branch and gives "" on both
                     // sides, so in practice it always counts as equal here.
-                    if (cht_o[NeededProp[i]] == nodeObject[NeededProp[i]])
+                    if (chld_o[NeededProp[i]] == nodeObject[NeededProp[i]])
                     {
                         cmpPropCount++;
                     }
@@ -325,12 +325,12 @@ namespace nmsMSAA
                 // A match needs every NeededProp value and the exact on-screen rectangle to be
                 // equal. Because the loop does not break, when several children match, the index
                 // of the last one wins.
-                if (cmpPropCount == NeededProp.Length && nodeObject.accLocation.Left == cht_o.accLocation.Left && nodeObject.accLocation.Top == cht_o.accLocation.Top && nodeObject.accLocation.Width == cht_o.accLocation.Width && nodeObject.accLocation.Height == cht_o.accLocation.Height)
+                if (cmpPropCount == NeededProp.Length && nodeObject.accLocation.Left == chld_o.accLocation.Left && nodeObject.accLocation.Top == chld_o.accLocation.Top && nodeObject.accLocation.Width == chld_o.accLocation.Width && nodeObject.accLocation.Height == chld_o.accLocation.Height)
                 {
                     // The index is 1-based within the IAccessible children only. For example, the
                     // third IAccessible child gives 3, no matter how many simple IDs sit between
                     // them.
-                    NodeIndex_IAccesableChild = curChld + 1;
+                    NodeIndex_IAccessibleChild = curChld + 1;
                 }
                 curChld++;
             }
@@ -338,9 +338,9 @@ namespace nmsMSAA
 
             // Simple child IDs are only searched when no IAccessible child matched. Their index is
             // 1-based among the simple IDs alone, and -1 means no match in either list.
-            if (NodeIndex_IAccesableChild > -1)
+            if (NodeIndex_IAccessibleChild > -1)
             {
-                return NodeIndex_IAccesableChild;
+                return NodeIndex_IAccessibleChild;
             }
             else
             {
@@ -350,22 +350,22 @@ namespace nmsMSAA
 
                     // One parent object is reused for each simple child by changing accChildId, so
                     // every property read targets that child ID on the same IAccessible.
-                    tmp_o.accChildId = chldId;
+                    prnt_o.accChildId = chldId;
                     cmpPropCount = 0;
                     for (int i = 0; i < NeededProp.Length; i++)
                     {
-                        if (tmp_o[NeededProp[i]] == nodeObject[NeededProp[i]])
+                        if (prnt_o[NeededProp[i]] == nodeObject[NeededProp[i]])
                         {
                             cmpPropCount++;
                         }
                     }
-                    if (cmpPropCount == NeededProp.Length && tmp_o.accLocation.Left == nodeObject.accLocation.Left && tmp_o.accLocation.Top == nodeObject.accLocation.Top && tmp_o.accLocation.Width == nodeObject.accLocation.Width && tmp_o.accLocation.Height == nodeObject.accLocation.Height)
+                    if (cmpPropCount == NeededProp.Length && prnt_o.accLocation.Left == nodeObject.accLocation.Left && prnt_o.accLocation.Top == nodeObject.accLocation.Top && prnt_o.accLocation.Width == nodeObject.accLocation.Width && prnt_o.accLocation.Height == nodeObject.accLocation.Height)
                     {
-                        NodeIndex_IAccesableChild = curChld + 1;
+                        NodeIndex_IAccessibleChild = curChld + 1;
                     }
                     curChld++;
                 }
-                return NodeIndex_IAccesableChild;
+                return NodeIndex_IAccessibleChild;
             }
         }
 
@@ -404,13 +404,13 @@ namespace nmsMSAA
                 // the top entry in XML_Selector is the topmost reachable object.
                 IAccessible Prnt_el = NextEl_OFP.accParent as IAccessible;
 
-                int NodeIndex_IAccesableChild = -1;
+                int NodeIndex_IAccessibleChild = -1;
 
                 if (Prnt_el != null)
                 {
                     // The position of the current node among its parent's children is worked out
                     // before NextEl_OFP is replaced by the parent.
-                    NodeIndex_IAccesableChild = GetElInd(Prnt_el, NextEl_OFP.MSAA_element, 0);
+                    NodeIndex_IAccessibleChild = GetElInd(Prnt_el, NextEl_OFP.MSAA_element, 0);
                     NextEl_OFP = new MSAAObject(Prnt_el, 0);
 
                     if (prntChildId != 0)
@@ -423,16 +423,16 @@ namespace nmsMSAA
                         NextEl_OFP.Navigate(FirstChild);
                         PrntEl = new MSAAObject(NextEl_OFP.MSAA_element, 0);
 
-                        NodeIndex_IAccesableChild = GetElInd(PrntEl.MSAA_element, NextEl_OFP.MSAA_element, prntChildId);
+                        NodeIndex_IAccessibleChild = GetElInd(PrntEl.MSAA_element, NextEl_OFP.MSAA_element, prntChildId);
 
-                        if (NodeIndex_IAccesableChild < 0)
+                        if (NodeIndex_IAccessibleChild < 0)
                         {
                             for (int i = 0; i < PrntChldCount; i++)
                             {
                                 NextEl_OFP.Navigate(Next);
                                 PrntEl = new MSAAObject(NextEl_OFP.MSAA_element, 0);
-                                NodeIndex_IAccesableChild = GetElInd(PrntEl.MSAA_element, NextEl_OFP.MSAA_element, prntChildId);
-                                if (NodeIndex_IAccesableChild > -1)
+                                NodeIndex_IAccessibleChild = GetElInd(PrntEl.MSAA_element, NextEl_OFP.MSAA_element, prntChildId);
+                                if (NodeIndex_IAccessibleChild > -1)
                                 {
                                     break;
                                 }
@@ -442,12 +442,12 @@ namespace nmsMSAA
                         // ancestor above it is a full IAccessible.
                         prntChildId = 0;
                     }
-                    if (NodeIndex_IAccesableChild > -1)
+                    if (NodeIndex_IAccessibleChild > -1)
                     {
                         // The index is stored in the child's dictionary (entry j), not in the
                         // parent's, because it describes where entry j sits under entry j+1. An
                         // index of -1 leaves accIndex empty.
-                        XML_Selector[j]["accIndex"] = NodeIndex_IAccesableChild.ToString();
+                        XML_Selector[j]["accIndex"] = NodeIndex_IAccessibleChild.ToString();
                     }
                     // The array grows by one per ancestor, so after the loop it runs from the
                     // clicked element (0) up to the topmost ancestor (Length-1).
@@ -475,7 +475,7 @@ namespace nmsMSAA
 
 
         /// <summary>
-        /// Класс MSAAObject опирует родной COM-объект IAccesable и 
+        /// Класс MSAAObject опирует родной COM-объект IAccessible и 
         /// реализует доступ к его свойствам. С переопределенными элементами указателя []  и оператора "сравнения"
         /// </summary>
         public class MSAAObject
@@ -630,8 +630,8 @@ namespace nmsMSAA
                     if (!string.IsNullOrEmpty(propVal))
                     {
                         // Values of 100 or more characters are cut to 100 and marked with a
-                        // trailing '*'. The '*' is presumably read as a wildcard by ClassWildcard
-                        // when matching, so a 250-character value keeps 101 characters.
+                        // trailing '*', which ClassWildcard reads as a wildcard when matching, so
+                        // a 250-character value keeps 101 characters.
                         if(propVal.Length < 100) return propVal.Replace("\0", "*");
                         return propVal.Substring(0,100).Replace("\0", "*") + "*";
                     }
@@ -1024,25 +1024,25 @@ namespace nmsMSAA
         /// Функция получения Дочерних объектов
         /// </summary>
         /// <param name="parent_element">Родительский Элемент</param>
-        /// <param name="clhdNumb">Порядковый номер дочернего элемента</param>
+        /// <param name="chldNumb">Порядковый номер дочернего элемента</param>
         /// <returns>Дочерний Элемент, если элемента нет вернет null</returns>
-        private static IAccessible SelectIAccessibleChildByNumber(IAccessible parent_element, int clhdNumb)
+        private static IAccessible SelectIAccessibleChildByNumber(IAccessible parent_element, int chldNumb)
         {
             var childCountResult = 0;
 
-            // clhdNumb is a 0-based slot in AccessibleChildren order. Out-of-range slots, and
+            // chldNumb is a 0-based slot in AccessibleChildren order. Out-of-range slots, and
             // slots holding only a simple child ID, give null.
-            if (clhdNumb < parent_element.accChildCount)
+            if (chldNumb < parent_element.accChildCount)
             {
-                object[] chldHanlers = new object[parent_element.accChildCount];
-                AccessibleChildren(parent_element, 0, parent_element.accChildCount, chldHanlers, out childCountResult);
+                object[] chldObjects = new object[parent_element.accChildCount];
+                AccessibleChildren(parent_element, 0, parent_element.accChildCount, chldObjects, out childCountResult);
 
-                return chldHanlers[clhdNumb] as IAccessible;
+                return chldObjects[chldNumb] as IAccessible;
             }
             return null;
         }
 
-        private static bool isElemetEquPrm(MSAAObject msaaObj, DataTable tbl_Selector, int rw_Tbl, string accIND)
+        private static bool isElementEquPrm(MSAAObject msaaObj, DataTable tbl_Selector, int rw_Tbl, string accIND)
         {
             int propEqCounter = 0;
             string characteristic_of_the_object = "";//заданная строка характеристики
@@ -1093,7 +1093,7 @@ namespace nmsMSAA
         /// <returns>IAccessible-объект для дочернего элемента. Если дочерний элемент не найден - возвращает null</returns>
         private static IAccessible FindAccessibleChild(IAccessible element, DataTable tbl_Selector, int rw_Tbl,out int chld_id,ref List<object> Prntlsts_For_LastFindedEl,ref int Prnt_Ind)
         {
-            MSAAObject foreagroundObj;//foreagroundObj <= parent_element
+            MSAAObject foregroundObj;//foregroundObj <= parent_element
             object[] tchilds;
             int ChildCount;
             chld_id = 0;
@@ -1102,13 +1102,13 @@ namespace nmsMSAA
                 return null;
             }
             tchilds = new object[element.accChildCount];
-            foreagroundObj = GetMSAAObject(element);
-            foreagroundObj.accChildId = chld_id;
+            foregroundObj = GetMSAAObject(element);
+            foregroundObj.accChildId = chld_id;
 
             
             // The current element is first checked against row rw_Tbl. Only if it matches are its
             // children searched against the next row, rw_Tbl+1.
-            if (isElemetEquPrm(foreagroundObj, tbl_Selector, rw_Tbl,""))
+            if (isElementEquPrm(foregroundObj, tbl_Selector, rw_Tbl,""))
             {
                 AccessibleChildren(element, 0, element.accChildCount, tchilds, out ChildCount);
 
@@ -1117,7 +1117,7 @@ namespace nmsMSAA
                 {
                     rw_Tbl++;
 
-                    List<MSAAObject> findChlds_IAccesable = new List<MSAAObject>();
+                    List<MSAAObject> findChlds_IAccessible = new List<MSAAObject>();
                     List<int> findChlds_Id = new List<int>();
 
                     var notNullChilds = from x in tchilds where x != null select x;  //используется чтобы отсеять null со списка дочерних элементов
@@ -1126,7 +1126,7 @@ namespace nmsMSAA
                     {
                         if (chld is IAccessible)
                         {
-                            findChlds_IAccesable.Add(new MSAAObject(chld as IAccessible));
+                            findChlds_IAccessible.Add(new MSAAObject(chld as IAccessible));
                         }
                         else
                         {
@@ -1138,32 +1138,32 @@ namespace nmsMSAA
                     // below when a simple child matches.
                     chld_id = int.Parse(tbl_Selector.Rows[rw_Tbl]["accChildId"].ToString());
 
-                    int countChlds_IAccesable = 0;
-                    foreach (MSAAObject cht_o in findChlds_IAccesable)
+                    int countChlds_IAccessible = 0;
+                    foreach (MSAAObject chld_o in findChlds_IAccessible)
                     {
                         // Candidates are numbered 1-based within their own kind, the same way
                         // GetElInd assigns Index when the selector is built.
-                        if (isElemetEquPrm(cht_o,tbl_Selector,rw_Tbl,(countChlds_IAccesable + 1).ToString()))
+                        if (isElementEquPrm(chld_o,tbl_Selector,rw_Tbl,(countChlds_IAccessible + 1).ToString()))
                         {
                             // The sibling list and the index of the match are kept so the caller
                             // can try the next sibling when a deeper row fails.
-                            Prnt_Ind = countChlds_IAccesable;
+                            Prnt_Ind = countChlds_IAccessible;
                             Prntlsts_For_LastFindedEl.Clear();
                             Prntlsts_For_LastFindedEl = (from x in tchilds where x != null select x).ToList();
-                            return cht_o.MSAA_element;
+                            return chld_o.MSAA_element;
                         }
-                        countChlds_IAccesable++;
+                        countChlds_IAccessible++;
                     }
 
                     int countChlds_Id = 0;
                     foreach (int chldId in findChlds_Id)
                     {
-                        foreagroundObj.accChildId = chldId;
-                        if (isElemetEquPrm(foreagroundObj, tbl_Selector, rw_Tbl, (countChlds_Id + 1).ToString()))
+                        foregroundObj.accChildId = chldId;
+                        if (isElementEquPrm(foregroundObj, tbl_Selector, rw_Tbl, (countChlds_Id + 1).ToString()))
                         {
                             Prntlsts_For_LastFindedEl.Clear();
-                            chld_id = foreagroundObj.accChildId;
-                            return foreagroundObj.MSAA_element;
+                            chld_id = foregroundObj.accChildId;
+                            return foregroundObj.MSAA_element;
                         }
                         countChlds_Id++;
                     }
@@ -1227,13 +1227,13 @@ namespace nmsMSAA
 
             // Searching always starts at the desktop root, which is matched against row 0, the
             // outermost UIElement.
-            IAccessible forgroundObj_IAccess = MSAAObject.accRootElement;//Получаем описание окна представленное COM - объктами IAccesable, запущенным в системе
+            IAccessible foregroundObj_IAccess = MSAAObject.accRootElement;//Получаем описание окна представленное COM - объктами IAccessible, запущенным в системе
 
-            MSAAObject msaa_foreground_Obj = GetMSAAObject(forgroundObj_IAccess);//создаем MSAAObject-объект для forgroundObj_IAccess
+            MSAAObject msaa_foreground_Obj = GetMSAAObject(foregroundObj_IAccess);//создаем MSAAObject-объект для foregroundObj_IAccess
 
             MSAAObject msaa_parent_Obj = null; //промежуточная переменная для парент-объектов
 
-            object parentChildsForLasrFinedObject = null;//найденый чайлд-объекты
+            object parentChildsForLastFindedObject = null;//найденый чайлд-объекты
 
             List<object> Prntlsts_For_LastFindedEl = new List<object>();
 
@@ -1320,9 +1320,9 @@ namespace nmsMSAA
                     {
                         msaa_parent_Obj = new MSAAObject(temp_Parent as IAccessible);
                         msaa_parent_Obj.Navigate(Next, msaa_parent_Obj.accChildId);
-                        if (parentChildsForLasrFinedObject == null)
+                        if (parentChildsForLastFindedObject == null)
                         {
-                            parentChildsForLasrFinedObject = temp_Parent;
+                            parentChildsForLastFindedObject = temp_Parent;
                         }
                         if (indexNodeAgain == -1)
                         {
@@ -1342,9 +1342,9 @@ namespace nmsMSAA
 
                     //Если не получилось найти в родительской структуре то переходим по линии вниз к следующему чайлду напрямую
                     object indexPrnt = null;
-                    if (parentChildsForLasrFinedObject != null)
+                    if (parentChildsForLastFindedObject != null)
                     {
-                        indexPrnt = (parentChildsForLasrFinedObject as IAccessible).accParent;
+                        indexPrnt = (parentChildsForLastFindedObject as IAccessible).accParent;
                     }
                     else
                     {
