@@ -86,6 +86,7 @@ namespace nmsMSAA
         {
             System.Drawing.Pen myPen = new System.Drawing.Pen(System.Drawing.Brushes.Red, 7);
             e.Graphics.DrawRectangle(myPen, ((Form)sender).ClientRectangle);
+            myPen.Dispose();
         }
 
         public static void NewHighlight(int lft, int tp, int wdth, int hght)
@@ -460,12 +461,11 @@ namespace nmsMSAA
                 }
                 j++;
             }
-            // The index is cleared on the three topmost entries, so those selector nodes carry no
-            // Index attribute. This assumes at least three entries; a shorter chain makes the
-            // negative index throw.
+            // The index is cleared on the three topmost entries, or on all of a shorter chain, so
+            // those selector nodes carry no Index attribute.
             XML_Selector[XML_Selector.Length - 1]["accIndex"] = "";
-            XML_Selector[XML_Selector.Length - 2]["accIndex"] = "";
-            XML_Selector[XML_Selector.Length - 3]["accIndex"] = "";
+            if (XML_Selector.Length > 1) XML_Selector[XML_Selector.Length - 2]["accIndex"] = "";
+            if (XML_Selector.Length > 2) XML_Selector[XML_Selector.Length - 3]["accIndex"] = "";
 
             OutSelector = GetXmlSelector_FromDictArray(XML_Selector);
             // Line breaks are removed so the selector is returned as a single line of XML.
@@ -1145,11 +1145,11 @@ namespace nmsMSAA
                         // GetElInd assigns Index when the selector is built.
                         if (isElementEquPrm(chld_o,tbl_Selector,rw_Tbl,(countChlds_IAccessible + 1).ToString()))
                         {
-                            // The sibling list and the index of the match are kept so the caller
-                            // can try the next sibling when a deeper row fails.
+                            // The IAccessible siblings and the index of the match among them are
+                            // kept so the caller can try the next sibling when a deeper row fails.
                             Prnt_Ind = countChlds_IAccessible;
                             Prntlsts_For_LastFindedEl.Clear();
-                            Prntlsts_For_LastFindedEl = (from x in tchilds where x != null select x).ToList();
+                            Prntlsts_For_LastFindedEl = (from x in tchilds where x is IAccessible select x).ToList();
                             return chld_o.MSAA_element;
                         }
                         countChlds_IAccessible++;
@@ -1361,8 +1361,8 @@ namespace nmsMSAA
                                 if (indexNodeAgain < indexPrnt_Chld.accChildCount)
                                 {
                                     // The last fallback tries the grandparent's children by slot
-                                    // number. When slots run out, or the grandparent has at most
-                                    // one child, the search fails.
+                                    // number. When slots run out, a slot holds no IAccessible, or
+                                    // the grandparent has at most one child, the search fails.
                                     IAccessible Find_Child = SelectIAccessibleChildByNumber(indexPrnt_Chld, indexNodeAgain);
                                     if (Find_Child != null)
                                     {
@@ -1370,7 +1370,8 @@ namespace nmsMSAA
                                     }
                                     else
                                     {
-                                        msaa_parent_Obj = null;
+                                        ErrorIndexFnd = GetIndexErrElSelector(errorFindedObject);
+                                        return null;
                                     }
 
                                 }
